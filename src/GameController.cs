@@ -428,7 +428,7 @@ public class GameController : MonoBehaviour
 		var levelCompletePopup = Instantiate(levelCompletePopupPrefab);
 		levelCompletePopup.GetComponent<LevelCompletePopup>().continueButton.onClick.AddListener(delegate
 		{
-			if (LevelManager.LastUnlockedLevel >= LevelManager.NumberOfLevels)
+			if (LevelManager.LastUnlockedLevel > LevelManager.NumberOfLevels)
 			{
 				CustomSceneManager.LoadMainMenu();
 			}
@@ -816,7 +816,7 @@ public class GameController : MonoBehaviour
 
 	/// <summary>
 	/// With fewer than two circles the new one is simply appended. Otherwise it goes next to the
-	/// circle nearest in angle: after that circle if the new one is in front of it clockwise,
+	/// circle nearest in angle: after that circle if it lies ahead of the new one clockwise,
 	/// otherwise before it. Index 0 is redirected to the end so the pivot keeps its slot.
 	/// </summary>
 	private static void AddNewCircle(List<Circle> circles, Circle circle, float anglePos)

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class MatchEffect : MonoBehaviour
+{
+    public ParticleSystem pSystem;
+
+    public void SetColor(Color color)
+    {
+        pSystem.startColor = color;
+    }
+}
