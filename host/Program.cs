@@ -127,9 +127,10 @@ public static class Program
                          $"  at {Pos(c.transform.position)}");
         }
 
-        foreach (var shot in platform.newCircles)
+        foreach (var c in platform.newCircles)
         {
-            s.AppendLine($"Shot in flight: {shot.color.name} at {Pos(shot.transform.position)}");
+            s.AppendLine((c.gameObject.layer == LayerNames.ShootingCircle ? "Shot in flight: " : "From the monster: ") +
+                         $"{c.color.name} at {Pos(c.transform.position)}");
         }
 
         foreach (var rocket in platform.rockets)
