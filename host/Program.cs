@@ -14,6 +14,7 @@ public static class Program
     public const float FrameTime = 1f / 60;
     private const string Usage = "commands: touch X Y | wait SECONDS | click NAME | quit";
     private static bool assetsLoaded;
+    private static int level;
 
     public static void Main()
     {
@@ -56,11 +57,12 @@ public static class Program
         for (var i = 0; i < count; i++) EngineLoop.Frame(FrameTime);
     }
 
-    // Runs frames until a scene that is loading is up and has had a physics step.
+    // Runs frames until a scene that is loading is up and has had a physics step; notes its level.
     private static void FinishLoading()
     {
         do Frames(1);
         while (CustomSceneManager.TransitionFlag);
+        level = LevelManager.LastUnlockedLevel;
         Frames(1);
     }
 
@@ -101,13 +103,15 @@ public static class Program
     public static string ScreenText()
     {
         var s = new StringBuilder();
-        s.AppendLine($"Scene: {SceneManager.activeSceneName}   Level: {LevelManager.LastUnlockedLevel} of " +
-                     $"{LevelManager.NumberOfLevels}   Screen: {Screen.width} x {Screen.height}, origin bottom left");
+        s.Append($"Scene: {SceneManager.activeSceneName}   ");
         var platform = UnityEngine.Object.FindObjectOfType<Platform>();
         if (platform == null)
         {
             return s.Append("This scene has no script here: nothing to play.").ToString();
         }
+
+        s.AppendLine($"Level: {level} of {LevelManager.NumberOfLevels}   Screen: {Screen.width} x " +
+                     $"{Screen.height}, origin bottom left");
 
         var view = UnityEngine.Object.FindObjectOfType<PlayerViewController>();
         var icon = view.nextSpecialityIcon;
