@@ -111,27 +111,23 @@ public static class GameAssets
         return child;
     }
 
-    private static T Add<T>(GameObject go, Action<T> setup = null) where T : Component
-    {
-        var c = go.AddComponent<T>();
-        setup?.Invoke(c);
-        return c;
-    }
-
     private static void BuildPrefabs()
     {
         circlePrefab = new GameObject("Circle");
+        var circleCollider = circlePrefab.AddComponent<CircleCollider2D>();
+        circleCollider.radius = Circle.CircleInitRadius;
         Wire(circlePrefab.AddComponent<Circle>(),
             "counterText", Child(circlePrefab, "Counter").AddComponent<TextMeshPro>(),
             "specialityIcon", Child(circlePrefab, "Icon").AddComponent<SpriteRenderer>(),
             "lineRenderer", circlePrefab.AddComponent<LineRenderer>(),
-            "circleCollider2D", Add<CircleCollider2D>(circlePrefab, c => c.radius = Circle.CircleInitRadius),
+            "circleCollider2D", circleCollider,
             "circleRigidBody", circlePrefab.AddComponent<Rigidbody2D>());
 
         rocketPrefab = new GameObject("Rocket");
         Wire(rocketPrefab.AddComponent<Rocket>(), "rocketRigidBody", rocketPrefab.AddComponent<Rigidbody2D>(),
             "targetSprite", Child(rocketPrefab, "Target").AddComponent<SpriteRenderer>());
-        Add<CircleCollider2D>(rocketPrefab, c => (c.radius, c.isTrigger) = (.2f, true));
+        var rocketCollider = rocketPrefab.AddComponent<CircleCollider2D>();
+        (rocketCollider.radius, rocketCollider.isTrigger) = (.2f, true);
 
         matchEffectPrefab = new GameObject("MatchEffect");
         matchEffectPrefab.AddComponent<MatchEffect>().pSystem = matchEffectPrefab.AddComponent<ParticleSystem>();

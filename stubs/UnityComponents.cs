@@ -111,7 +111,6 @@ namespace UnityEngine
     {
         private static bool held, down, up;
         public static Vector3 mousePosition { get; private set; }
-        public static bool GetMouseButton(int button) => button == 0 && held;
         public static bool GetMouseButtonDown(int button) => button == 0 && down;
         public static bool GetMouseButtonUp(int button) => button == 0 && up;
 

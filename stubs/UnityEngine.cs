@@ -211,11 +211,7 @@ namespace UnityEngine
         public Quaternion localRotation = Quaternion.identity;
         public Vector3 localScale = Vector3.one;
 
-        public Transform parent
-        {
-            get => parentTransform;
-            set => SetParent(value);
-        }
+        public Transform parent => parentTransform;
 
         public void SetParent(Transform newParent, bool worldPositionStays = true)
         {
@@ -298,7 +294,6 @@ namespace UnityEngine
     {
         public static float deltaTime { get; internal set; }
         public static float fixedDeltaTime { get; } = 0.02f;
-        public static float time { get; internal set; }
         public static float unscaledTime { get; internal set; }
     }
 
@@ -390,7 +385,6 @@ namespace UnityEngine
         {
             frameCount++;
             if (sceneToLoad != null) LoadScene();
-            Time.time += deltaTime;
             Time.unscaledTime += deltaTime;
             fixedTime += deltaTime;
             Time.deltaTime = Time.fixedDeltaTime;

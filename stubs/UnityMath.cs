@@ -35,8 +35,6 @@ namespace UnityEngine
         /// <summary>Degrees from one to the other, counterclockwise positive.</summary>
         public static float SignedAngle(Vector2 from, Vector2 to) =>
             Mathf.Atan2(from.x * to.y - from.y * to.x, from.x * to.x + from.y * to.y) * Mathf.Rad2Deg;
-
-        public override string ToString() => $"({x:0.00}, {y:0.00})";
     }
 
     public struct Vector3
@@ -63,8 +61,6 @@ namespace UnityEngine
 
         public static Vector3 Cross(Vector3 a, Vector3 b) =>
             new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
-
-        public override string ToString() => $"({x:0.00}, {y:0.00}, {z:0.00})";
     }
 
     public struct Quaternion
@@ -118,7 +114,6 @@ namespace UnityEngine
         public static float Min(float a, float b) => Math.Min(a, b);
         public static float Max(float a, float b) => Math.Max(a, b);
         public static int Max(int a, int b) => Math.Max(a, b);
-        public static float Abs(float f) => Math.Abs(f);
         public static float Sin(float f) => (float) Math.Sin(f);
         public static float Cos(float f) => (float) Math.Cos(f);
         public static float Atan2(float y, float x) => (float) Math.Atan2(y, x);
