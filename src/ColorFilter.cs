@@ -65,9 +65,10 @@ public class ColorFilter
                 var newIndex = Random.Range(randomIndex, availableColors.Count);
                 if (newIndex == randomIndex)
                 {
-                    // Range(0, randomIndex) excludes stone's own index; if stone is at 0 this
-                    // returns 0 again.
-                    newIndex = Random.Range(0, randomIndex);
+                    // Both ranges exclude stone's own index; stone at 0 has no lower ones.
+                    newIndex = randomIndex > 0
+                        ? Random.Range(0, randomIndex)
+                        : Random.Range(1, availableColors.Count);
                 }
 
                 randomIndex = newIndex;

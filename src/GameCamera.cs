@@ -49,6 +49,11 @@ public class GameCamera : MonoBehaviour
 
     public void CompleteEffect(Vector2 monsterFace)
     {
+        if (updateSizeRoutine != null)
+        {
+            StopCoroutine(updateSizeRoutine);
+        }
+
         StartCoroutine(CCompleteEffect(monsterFace));
     }
 

@@ -618,14 +618,15 @@ public class GameController : MonoBehaviour
 							pivot.SetPivot(false);
 							pivot.Mass = PlatformCircleMass;
 
-							// Reordering the list while walking backward is safe because the loop
-							// never revisits index i. The moved circle now sits at index 0.
+							// The moved circle now sits at index 0 and the others shift up by one, so
+							// the circle that was at i - 1 is now at i and is walked next.
 							circles.RemoveAt(i);
 							circles.Insert(0, circle);
 							circle.SetFastMode(false);
 							circle.SetPivot(true);
 							circle.Mass = PivotCircleMass;
 							pivot = circle;
+							i++;
 						}
 						else
 						{
@@ -670,11 +671,9 @@ public class GameController : MonoBehaviour
 					rocket.targetCircle.transform.position);
 				if (distToTargetCircle < .1f)
 				{
-					// contactedWithCircle is set false on a hit and is read just below, so what
-					// removes the rocket after a hit is the target being destroyed, which makes
-					// targetCircle null. A rocket whose target is gone picks a new target on the
-					// next step.
-					rocket.contactedWithCircle = false;
+					// A hit marks the rocket as contacted, so it is removed just below and fires
+					// at no other circle.
+					rocket.contactedWithCircle = true;
 					rocket.targetCircle.explode = true;
 				}
 			}

@@ -137,6 +137,16 @@ public class JobTests
             (5, "Blue", CircleSpecialityEnum.NoneSpeciality));
         Program.Frames(1);
         Assert.Equal(2, Ring.rockets.Count);
+
+        // A rocket already over a circle when it takes that circle as its target explodes it and is gone.
+        var rocket = Ring.rockets[0];
+        var target = Ring.circles[0];
+        (rocket.targetCircle, rocket.transform.position, rocket.Velocity) = (Ring.circles[1], target.transform.position, Vector2.zero);
+        Program.Frames(2);
+        (rocket.targetCircle, rocket.transform.position, rocket.Velocity) = (target, target.transform.position, Vector2.zero);
+        Program.Frames(2);
+        Assert.DoesNotContain(rocket, Ring.rockets);
+        Assert.DoesNotContain(target, Ring.circles);
         Program.Execute("wait 3");
         Assert.Empty(Ring.rockets);
         Assert.Equal(7, Ring.circles.Count);
