@@ -96,9 +96,9 @@ public class Circle : MonoBehaviour
         lineRenderer.startColor = color.color;
         lineRenderer.endColor = color.color;
         // Only multiple-match specialities reset the counter; others keep the previous value.
-        if (speciality is MultipleMatchSpeciality solidSpeciality)
+        if (speciality is MultipleMatchSpeciality multipleMatchSpeciality)
         {
-            remainingMatchCounter = solidSpeciality.numberOfMatchNeeded;
+            remainingMatchCounter = multipleMatchSpeciality.numberOfMatchNeeded;
         }
 
         if (circleSpeciality.icon != null)

@@ -32,12 +32,12 @@ public class CircleInfoGenerator
         colorSteps = new List<CircleColor>[circleInfoStepList.circleInfoSteps.Length];
         specialitySteps = new List<CircleSpeciality>[circleInfoStepList.circleInfoSteps.Length];
 
-        var mCircleInfoSteps = circleInfoStepList.circleInfoSteps;
-        for (int i = 0; i < mCircleInfoSteps.Length; i++)
+        var circleInfoSteps = circleInfoStepList.circleInfoSteps;
+        for (int i = 0; i < circleInfoSteps.Length; i++)
         {
             colorSteps[i] = new List<CircleColor>();
             specialitySteps[i] = new List<CircleSpeciality>();
-            var circleInfoStep = mCircleInfoSteps[i];
+            var circleInfoStep = circleInfoSteps[i];
             // Each count at position j adds that many copies of allColors[j]; for counts {2,1}
             // over colours {A,B} the pool is A,A,B, giving A twice as likely.
             for (int j = 0; j < circleInfoStep.colorNumbers.Length; j++)
