@@ -117,14 +117,14 @@ public class GameController : MonoBehaviour
 		// state.
 		for (var i = 0; i < platform.circles.Count - 1; i++)
 		{
-			var localFromPos = (Vector2) platform.circles[i].transform.position;
-			var localFromPos2 = (Vector2)platform.circles[i].transform.localPosition;
-			localFromPos += localFromPos2.normalized * i * .5f;
+			var fromPos = (Vector2) platform.circles[i].transform.position;
+			var fromLocalPos = (Vector2)platform.circles[i].transform.localPosition;
+			fromPos += fromLocalPos.normalized * i * .5f;
 
-			var localToPos = (Vector2) platform.circles[i + 1].transform.position;
-			var localToPos2 = (Vector2)platform.circles[i + 1].transform.localPosition;
-			localToPos += localToPos2.normalized * (i + 1) * .5f;
-			Debug.DrawLine(localFromPos, localToPos, Color.black);
+			var toPos = (Vector2) platform.circles[i + 1].transform.position;
+			var toLocalPos = (Vector2)platform.circles[i + 1].transform.localPosition;
+			toPos += toLocalPos.normalized * (i + 1) * .5f;
+			Debug.DrawLine(fromPos, toPos, Color.black);
 		}
 
 		if (!levelState.Paused)
@@ -228,13 +228,13 @@ public class GameController : MonoBehaviour
 			var shootingCircleLocalPos =
 				(Vector2) platform.transform.InverseTransformPoint(shootingCirclePos);
 
-			var amountColors = new Color[3];
-			for (var i = 0; i < amountColors.Length; i++)
+			var nextColors = new Color[3];
+			for (var i = 0; i < nextColors.Length; i++)
 			{
-				amountColors[i] = player.circleInfoGenerator.PeekColor(i).color;
+				nextColors[i] = player.circleInfoGenerator.PeekColor(i).color;
 			}
 
-			playerViewController.Shoot(amountColors);
+			playerViewController.Shoot(nextColors);
 
 			var circle = CreateCircle(player.circleInfoGenerator.Generate(), shootingCircleLocalPos);
 			circle.Velocity = (Vector2) playerViewController.gunTransform.up * ThrowVelocity;
@@ -584,7 +584,7 @@ public class GameController : MonoBehaviour
 				}
 			}
 
-			var rocketCatchupSpeed = RocketSpeed;
+			var pivotCatchupSpeed = RocketSpeed;
 			var singleColor = true;
 			for (var i = 0; i < circles.Count; i++)
 			{
@@ -599,15 +599,14 @@ public class GameController : MonoBehaviour
 				for (var i = circles.Count - 1; i > 1; i--)
 				{
 					var circle = circles[i];
-					var circleBehind = pivot;
 
-					var minDistance = circle.Radius + circleBehind.Radius;
+					var minDistance = circle.Radius + pivot.Radius;
 
-					if (circle.color == circleBehind.color)
+					if (circle.color == pivot.color)
 					{
-						var targetVelocity = circle.CounterClockwiseDir * rocketCatchupSpeed;
+						var targetVelocity = circle.CounterClockwiseDir * pivotCatchupSpeed;
 						var distanceToCircle =
-							Vector2.Distance(circle.LocalPos, circleBehind.LocalPos);
+							Vector2.Distance(circle.LocalPos, pivot.LocalPos);
 						distanceToCircle = Mathf.Max(0, distanceToCircle - minDistance);
 
 						circle.Velocity =
