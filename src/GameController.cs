@@ -93,7 +93,7 @@ public class GameController : MonoBehaviour
 			circle.Velocity = circle.ClockwiseDir * 50;
 			circle.gameObject.layer = LayerNames.PlatformCircle;
 			circle.colliding = true;
-			circle.Radius = .5f;
+			circle.Radius = Circle.MaxCircleRadius;
 			circle.Mass = PlatformCircleMass;
 			circle.UpdateRotation();
 
@@ -187,13 +187,13 @@ public class GameController : MonoBehaviour
 		foreach (var circle in platform.circles)
 		{
 			var radius = circle.Radius;
-			if (radius < .5f)
+			if (radius < Circle.MaxCircleRadius)
 			{
-				radius = Mathf.Min(radius + deltaTime * RadiusExpansionSpeed, .5f);
+				radius = Mathf.Min(radius + deltaTime * RadiusExpansionSpeed, Circle.MaxCircleRadius);
 			}
 			else
 			{
-				radius = Mathf.Max(radius - deltaTime * RadiusExpansionSpeed, .5f);
+				radius = Mathf.Max(radius - deltaTime * RadiusExpansionSpeed, Circle.MaxCircleRadius);
 			}
 
 			circle.Radius = radius;
@@ -238,7 +238,7 @@ public class GameController : MonoBehaviour
 
 			var circle = CreateCircle(player.circleInfoGenerator.Generate(), shootingCircleLocalPos);
 			circle.Velocity = (Vector2) playerViewController.gunTransform.up * ThrowVelocity;
-			circle.Radius = .1f;
+			circle.Radius = Circle.CircleInitRadius;
 			circle.gameObject.layer = LayerNames.ShootingCircle;
 			circle.Mass = ShotCircleMass;
 			circle.transform.rotation = Quaternion.Euler(0,
@@ -487,9 +487,9 @@ public class GameController : MonoBehaviour
 					var rocket2LocalPos = (Vector2) rocket2.transform.localPosition;
 
 					// The two rockets fly out radially from the platform centre, turned by +10 and
-					// -10 degrees. RocketSpeed doubles as that angle for the first rocket. Their
-					// launch speed is 70, and UpdateRockets later steers them toward speed 10.
-					rocket.Velocity = Quaternion.Euler(0, 0, RocketSpeed) * rocketLocalPos.normalized
+					// -10 degrees. Their launch speed is 70, and UpdateRockets later steers them
+					// toward speed 10.
+					rocket.Velocity = Quaternion.Euler(0, 0, 10) * rocketLocalPos.normalized
 					                  * RocketSpeed * 7;
 					rocket2.Velocity = Quaternion.Euler(0, 0, -10) * rocket2LocalPos.normalized * RocketSpeed
 					                   * 7;
