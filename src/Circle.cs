@@ -78,11 +78,9 @@ public class Circle : MonoBehaviour
         var points = new Vector3[nPoints];
         for (var i = 0; i < nPoints; i++)
         {
-            var x = center + nextRot;
+            points[i] = center + nextRot;
 
             nextRot = nextDelta * nextRot;
-
-            points[i] = x;
         }
 
         lineRenderer.positionCount = points.Length;

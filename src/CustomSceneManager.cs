@@ -43,9 +43,9 @@ public class CustomSceneManager : UnitySingleton<CustomSceneManager>
     private IEnumerator CLoadScene(string sceneName)
     {
         TransitionFlag = true;
-        loadingCanvas.gameObject.SetActive(true);
+        loadingCanvas.SetActive(true);
         yield return SceneManager.LoadSceneAsync(sceneName);
-        loadingCanvas.gameObject.SetActive(false);
+        loadingCanvas.SetActive(false);
         TransitionFlag = false;
     }
 }

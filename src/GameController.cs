@@ -237,7 +237,7 @@ public class GameController : MonoBehaviour
 			playerViewController.Shoot(nextColors);
 
 			var circle = CreateCircle(player.circleInfoGenerator.Generate(), shootingCircleLocalPos);
-			circle.Velocity = (Vector2) playerViewController.gunTransform.up * ThrowVelocity;
+			circle.Velocity = playerViewController.gunTransform.up * ThrowVelocity;
 			circle.Radius = Circle.CircleInitRadius;
 			circle.gameObject.layer = LayerNames.ShootingCircle;
 			circle.Mass = ShotCircleMass;
@@ -708,8 +708,7 @@ public class GameController : MonoBehaviour
 			var circle = circles[i];
 			var circleBehind = circles[i + 1];
 			var angleDist = LoopMath.MinDistance(circle.anglePos, circleBehind.anglePos);
-			var minCircleRadius = (circle.Radius + circleBehind.Radius) / 1;
-			var minCircleDistance = minCircleRadius * anglePerCircle;
+			var minCircleDistance = (circle.Radius + circleBehind.Radius) * anglePerCircle;
 
 			if (angleDist < minCircleDistance)
 			{
@@ -751,8 +750,7 @@ public class GameController : MonoBehaviour
 			var circle = circles[i];
 			var circleBehind = circles[i - 1];
 			var angleDist = LoopMath.MinDistance(circle.anglePos, circleBehind.anglePos);
-			var minCircleRadius = (circle.Radius + circleBehind.Radius) / 1;
-			var minCircleDistance = minCircleRadius * anglePerCircle;
+			var minCircleDistance = (circle.Radius + circleBehind.Radius) * anglePerCircle;
 
 			if (angleDist < minCircleDistance)
 			{

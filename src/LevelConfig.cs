@@ -28,7 +28,6 @@ public class LevelConfig : ScriptableObject
     public Monster CreateMonster()
     {
         // Uses the in-game monster step list, not the start list.
-        var monster = new Monster(new CircleInfoGenerator(monsterGameCircleInfoStepList));
-        return monster;
+        return new Monster(new CircleInfoGenerator(monsterGameCircleInfoStepList));
     }
 }

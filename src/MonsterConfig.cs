@@ -13,7 +13,6 @@ public class MonsterConfig : ScriptableObject
     public Monster CreateMonster()
     {
         // Only the game step list feeds the generator; the start list is left for other callers.
-        var monster = new Monster(new CircleInfoGenerator(gameCircleInfoStepList));
-        return monster;
+        return new Monster(new CircleInfoGenerator(gameCircleInfoStepList));
     }
 }
