@@ -266,7 +266,7 @@ public class GameController : MonoBehaviour
 					// least one circle. The 180 default is never used on this path.
 					if (platform.circles.Count > 0)
 					{
-						angle = platform.circles[0].anglePos;
+						angle = platform.circles[PivotIdx].anglePos;
 					}
 
 					// A spawned circle appears 20 degrees ahead of the current pivot in angle
@@ -303,7 +303,7 @@ public class GameController : MonoBehaviour
 
 		if (platform.circles.Count > 0)
 		{
-			platform.monsterHead.InterpolatePos(platform.circles[0].transform,
+			platform.monsterHead.InterpolatePos(platform.circles[PivotIdx].transform,
 				platform.PlatformRadius,
 				deltaTime);
 		}
@@ -620,7 +620,7 @@ public class GameController : MonoBehaviour
 							// The moved circle now sits at index 0 and the others shift up by one, so
 							// the circle that was at i - 1 is now at i and is walked next.
 							circles.RemoveAt(i);
-							circles.Insert(0, circle);
+							circles.Insert(PivotIdx, circle);
 							circle.SetFastMode(false);
 							circle.SetPivot(true);
 							circle.Mass = PivotCircleMass;
