@@ -139,6 +139,13 @@ public class RuleTests
             filter.BanColor(colors[1]);
             filter.UpdateColorMappings();
             Assert.Equal(colors[0], filter.Apply(colors[3]));
+
+            // Also when stone comes first among the available colours.
+            var stoneFirst = new ColorFilter();
+            foreach (var color in colors.Where(c => c != CircleColorEnum.CircleColorStone)) stoneFirst.BanColor(color);
+            stoneFirst.UnBanColor(colors[0]);
+            stoneFirst.UpdateColorMappings();
+            Assert.Equal(colors[0], stoneFirst.Apply(colors[3]));
         }
     }
 }
